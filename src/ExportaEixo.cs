@@ -60,15 +60,15 @@ namespace Zalravo
                     alignment.PointLocation(sta, 0, ref x, ref y);
                     double cota_greide = 0;
                     // Ground level is read only where the station falls inside the profile's
-                    // extent, reckoned from the alignment start. Elsewhere it stays 0, and the
+                    // extent, reckoned from the profile's own start. Elsewhere it stays 0, and the
                     // first row is patched after sorting.
-                    if ((perfilTerreno.Length + start) >= sta && sta > perfilTerreno.StartingStation)
+                    if ((perfilTerreno.Length + perfilTerreno.StartingStation) >= sta && sta > perfilTerreno.StartingStation)
                         cota_greide = Math.Round(perfilTerreno.ElevationAt(sta), 2);
 
                     double perfil = 0;
                     // Same guard for the design profile. Outside its range the design level stays
                     // 0 instead of calling ElevationAt past the profile ends.
-                    if ((perfilProjeto.Length + start) >= sta && sta > perfilProjeto.StartingStation)
+                    if ((perfilProjeto.Length + perfilProjeto.StartingStation) >= sta && sta > perfilProjeto.StartingStation)
                         perfil = Math.Round(perfilProjeto.ElevationAt(sta), 2);
 
                     // Station label "n+rest": n counts whole spacings and rest is what is left
@@ -128,8 +128,8 @@ namespace Zalravo
                                 { "x", Math.Round(arc.StartPoint.X, 3) },
                                 { "y", Math.Round(arc.StartPoint.Y, 3) },
                                 { "PN", "PC" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(arc.StartStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(arc.StartStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, arc.StartStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, arc.StartStation) }
                             };
                             var fimArco = new Dictionary<string, object>
                             {
@@ -138,8 +138,8 @@ namespace Zalravo
                                 { "x", Math.Round(arc.EndPoint.X, 3) },
                                 { "y", Math.Round(arc.EndPoint.Y, 3) },
                                 { "PN", "PT" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(arc.EndStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(arc.EndStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, arc.EndStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, arc.EndStation) }
                             };
                             
                             eixo.Add(inicioArco);
@@ -181,8 +181,8 @@ namespace Zalravo
                                 { "x", Math.Round(scs.SpiralIn.StartPoint.X, 3) },
                                 { "y", Math.Round(scs.SpiralIn.StartPoint.Y, 3) },
                                 { "PN", "TS" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(scs.SpiralIn.StartStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(scs.SpiralIn.StartStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, scs.SpiralIn.StartStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, scs.SpiralIn.StartStation) }
                             };
                             var inicioArc = new Dictionary<string, object>
                             {
@@ -191,8 +191,8 @@ namespace Zalravo
                                 { "x", Math.Round(scs.Arc.StartPoint.X, 3) },
                                 { "y", Math.Round(scs.Arc.StartPoint.Y, 3) },
                                 { "PN", "SC" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(scs.Arc.StartStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(scs.Arc.StartStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, scs.Arc.StartStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, scs.Arc.StartStation) }
                             };
                             var inicioSpiral = new Dictionary<string, object>
                             {
@@ -201,8 +201,8 @@ namespace Zalravo
                                 { "x", Math.Round(scs.SpiralOut.StartPoint.X, 3) },
                                 { "y", Math.Round(scs.SpiralOut.StartPoint.Y, 3) },
                                 { "PN", "CS" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(scs.SpiralOut.StartStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(scs.SpiralOut.StartStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, scs.SpiralOut.StartStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, scs.SpiralOut.StartStation) }
                             };
                             var fimSCS = new Dictionary<string, object>
                             {
@@ -211,8 +211,8 @@ namespace Zalravo
                                 { "x", Math.Round(scs.SpiralOut.EndPoint.X, 3) },
                                 { "y", Math.Round(scs.SpiralOut.EndPoint.Y, 3) },
                                 { "PN", "ST" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(scs.SpiralOut.EndStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(scs.SpiralOut.EndStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, scs.SpiralOut.EndStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, scs.SpiralOut.EndStation) }
                             };
                             eixo.Add(inicioSCS);
                             eixo.Add(inicioArc);
@@ -247,8 +247,8 @@ namespace Zalravo
                                 { "x", Math.Round(spiral.StartPoint.X, 3) },
                                 { "y", Math.Round(spiral.StartPoint.Y, 3) },
                                 { "PN", "TS" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(spiral.StartStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(spiral.StartStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, spiral.StartStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, spiral.StartStation) }
                             };
                             var fimSpiral = new Dictionary<string, object>
                             {
@@ -257,8 +257,8 @@ namespace Zalravo
                                 { "x", Math.Round(spiral.EndPoint.X, 3) },
                                 { "y", Math.Round(spiral.EndPoint.Y, 3) },
                                 { "PN", "ST" },
-                                { "greide", Math.Round(perfilProjeto.ElevationAt(spiral.EndStation), 2) },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(spiral.EndStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, spiral.EndStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, spiral.EndStation) }
                             };
                             eixo.Add(inicioSpirall);
                             eixo.Add(fimSpiral);
@@ -285,8 +285,8 @@ namespace Zalravo
                                 { "station", Math.Round(line.StartStation, 3) },
                                 { "x", Math.Round(line.StartPoint.X, 3) },
                                 { "y", Math.Round(line.StartPoint.Y, 3) },
-                                { "greide", line.StartStation >= perfilProjeto.StartingStation ? Math.Round(perfilProjeto.ElevationAt(line.StartStation), 2) : 0 },
-                                { "perfil", Math.Round(perfilTerreno.ElevationAt(line.StartStation), 2) }
+                                { "greide", CotaNoPerfil(perfilProjeto, line.StartStation) },
+                                { "perfil", CotaNoPerfil(perfilTerreno, line.StartStation) }
                             };
                             eixo.Add(inicioLine);
                             segs.Add(segLine);
@@ -900,6 +900,15 @@ namespace Zalravo
                 }
                 tr.Commit();
             }
+        }
+
+        // Cota do perfil na estaca, com duas casas. Fora da extensão do perfil vale 0, como nos
+        // pontos amostrados, em vez de ElevationAt lançar exceção.
+        internal static double CotaNoPerfil(Profile perfil, double estaca)
+        {
+            if (estaca < perfil.StartingStation || estaca > perfil.StartingStation + perfil.Length)
+                return 0;
+            return Math.Round(perfil.ElevationAt(estaca), 2);
         }
 
         // Converte uma estaca no formato "n+resto" em distância

@@ -89,7 +89,8 @@ namespace Zalravo
 
             lbl_dist_estacas.Left = 20; lbl_dist_estacas.Top = 260; lbl_dist_estacas.Width = 300; lbl_dist_estacas.Text = "Distância em metros entre estacas";
             editBoxDistanciaEstacas.Left = 340; editBoxDistanciaEstacas.Top = 260; editBoxDistanciaEstacas.Width = 340;
-            editBoxDistanciaEstacas.Text = "20.0";
+            // Escrito na cultura atual, a mesma em que distanciaEstacas lê o texto
+            editBoxDistanciaEstacas.Text = 20.0.ToString("0.0");
 
             // Campo de caminho e botão de escolher arquivo
             btnSalvar.Left = 20; btnSalvar.Top = 300; btnSalvar.Width = 300;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -46,20 +47,28 @@ namespace Zalravo.Tests
             }
         }
 
+        // Em pt-BR a vírgula é o separador decimal e o ponto o de milhar
         [Fact]
-        public void Distancia_entre_estacas_vale_20_quando_vazia_ou_nao_numerica()
+        public void Distancia_entre_estacas_vale_20_por_padrao_ou_quando_vazia_ou_nao_numerica()
         {
             Usuario.Abrir("desenho.json");
-            using (var dlg = new SelecaoDialog(CivilApplication.ActiveDocument))
+            CultureInfo cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+            try
             {
-                var campo = Usuario.Campo<TextBox>(dlg, "Distância em metros entre estacas");
-                campo.Text = "25";
-                Assert.Equal(25.0, dlg.distanciaEstacas);
-                campo.Text = "";
-                Assert.Equal(20.0, dlg.distanciaEstacas);
-                campo.Text = "vinte";
-                Assert.Equal(20.0, dlg.distanciaEstacas);
+                using (var dlg = new SelecaoDialog(CivilApplication.ActiveDocument))
+                {
+                    Assert.Equal(20.0, dlg.distanciaEstacas);
+                    var campo = Usuario.Campo<TextBox>(dlg, "Distância em metros entre estacas");
+                    campo.Text = "25";
+                    Assert.Equal(25.0, dlg.distanciaEstacas);
+                    campo.Text = "";
+                    Assert.Equal(20.0, dlg.distanciaEstacas);
+                    campo.Text = "vinte";
+                    Assert.Equal(20.0, dlg.distanciaEstacas);
+                }
             }
+            finally { CultureInfo.CurrentCulture = cultura; }
         }
 
         [Fact]

@@ -47,5 +47,28 @@ namespace Zalravo.Tests
             Assert.Equal(1433.333, (double)regioes[0]["Volume"], 6);
             Assert.Equal(1633.333, (double)regioes[1]["Volume"], 6);
         }
+
+        // Perfis que não cobrem o eixo todo (591,2 m): o de projeto começa na estaca 50 e o do
+        // terreno acaba na 500, antes do fim do SCS (509,6) e da última tangente
+        [Fact]
+        public void Zalravo_le_as_cotas_dentro_da_extensao_de_cada_perfil_e_0_fora_dela()
+        {
+            var desenho = JObject.Parse(File.ReadAllText("desenho.json"));
+            var perfis = desenho["alinhamentos"][0]["perfis"];
+            perfis[0]["pvis"] = JArray.Parse("[[0, 102], [120, 98], [300, 104], [500, 103]]");
+            perfis[1]["pvis"] = JArray.Parse("[[50, 100], [250, 103], [600, 99]]");
+            Usuario.Abrir(desenho.ToString());
+            string caminho = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zalravo");
+
+            Usuario.Executar(() => new ExportaEixoComDialog().ExecutarExportacao(), dlg =>
+            {
+                Usuario.Campo<TextBox>(dlg, "Escolha um arquivo").Text = caminho;
+                Usuario.Clicar(dlg, "Exportar");
+            });
+
+            var eixo = JObject.Parse(File.ReadAllText(caminho))["eixo"];
+            Assert.All(eixo.Where(p => (double)p["station"] > 50), p => Assert.NotEqual(0.0, (double)p["greide"]));
+            Assert.All(eixo, p => Assert.Equal((double)p["station"] > 500, (double)p["perfil"] == 0.0));
+        }
     }
 }
