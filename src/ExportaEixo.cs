@@ -45,9 +45,8 @@ namespace Zalravo
                 List<Dictionary<string, object>> eixo = new List<Dictionary<string, object>>();
                 List<Dictionary<string, object>> segs = new List<Dictionary<string, object>>();
 
-                var alignment = alinhamento;
-                double start = alignment.StartingStation;
-                double end = alignment.EndingStation;
+                double start = alinhamento.StartingStation;
+                double end = alinhamento.EndingStation;
                 double step = 5;
 
                 // Samples the centreline every 5 units of station; the station spacing chosen in
@@ -57,7 +56,7 @@ namespace Zalravo
                 for (double sta = start; sta <= end; sta += step)
                 {
                     double x = 0, y = 0;
-                    alignment.PointLocation(sta, 0, ref x, ref y);
+                    alinhamento.PointLocation(sta, 0, ref x, ref y);
                     double cota_greide = 0;
                     // Ground level is read only where the station falls inside the profile's
                     // extent, reckoned from the profile's own start. Elsewhere it stays 0, and the
@@ -91,7 +90,7 @@ namespace Zalravo
                 }
 
                 // Segmentos de curva e reta
-                foreach (AlignmentEntity alignEntity in alignment.Entities)
+                foreach (AlignmentEntity alignEntity in alinhamento.Entities)
                 {
 
                     // Each geometry type adds its key points (PC/PT, TS/SC/CS/ST) to the axis list
@@ -381,7 +380,7 @@ namespace Zalravo
                 }
                 string json = Newtonsoft.Json.JsonConvert.SerializeObject(new
                 {
-                    alinhamento = alignment.Name,
+                    alinhamento = alinhamento.Name,
                     distancia_entre_estacas = distanciaEstacas,
                     eixo = eixoSemDuplicados,
                     segmentos = segs
@@ -417,8 +416,8 @@ namespace Zalravo
                 // ===================================================================
                 // === Segundo json (Cortes,Zero e Aterro ===
                 // ===================================================================
-                Dictionary<string, int> vertexMaps = new Dictionary<string, int>();
-                int indexs = 0;
+                Dictionary<string, int> vertexMapCorte = new Dictionary<string, int>();
+                int indexCorte = 0;
                 PrismaJson corte = new PrismaJson ();
                 int numCortes = 0, numAterros = 0;
                 var grupos = new List<GrupoPrisma>();
@@ -444,15 +443,15 @@ namespace Zalravo
                     double cotaTerr = (cotaTerr1 + cotaTerr2 + cotaTerr3) / 3.0;
 
                     // Cria vertices
-                    int v0 = AddVertex(tri.Vertex1.Location, corte.Vertices, vertexMaps, ref indexs);
-                    int v1 = AddVertex(tri.Vertex2.Location, corte.Vertices, vertexMaps, ref indexs);
-                    int v2 = AddVertex(tri.Vertex3.Location, corte.Vertices, vertexMaps, ref indexs);
+                    int v0 = AddVertex(tri.Vertex1.Location, corte.Vertices, vertexMapCorte, ref indexCorte);
+                    int v1 = AddVertex(tri.Vertex2.Location, corte.Vertices, vertexMapCorte, ref indexCorte);
+                    int v2 = AddVertex(tri.Vertex3.Location, corte.Vertices, vertexMapCorte, ref indexCorte);
                     // The three terrain points share the XY of the design corners and differ only
                     // in Z. Equal Z on both sides collapses to the same index, because AddVertex
                     // keys on the coordinates.
-                    int v3 = AddVertex(new Autodesk.AutoCAD.Geometry.Point3d(tri.Vertex1.Location.X, tri.Vertex1.Location.Y, cotaTerr1), corte.Vertices, vertexMaps, ref indexs);
-                    int v4 = AddVertex(new Autodesk.AutoCAD.Geometry.Point3d(tri.Vertex2.Location.X, tri.Vertex2.Location.Y, cotaTerr2), corte.Vertices, vertexMaps, ref indexs);
-                    int v5 = AddVertex(new Autodesk.AutoCAD.Geometry.Point3d(tri.Vertex3.Location.X, tri.Vertex3.Location.Y, cotaTerr3), corte.Vertices, vertexMaps, ref indexs);
+                    int v3 = AddVertex(new Autodesk.AutoCAD.Geometry.Point3d(tri.Vertex1.Location.X, tri.Vertex1.Location.Y, cotaTerr1), corte.Vertices, vertexMapCorte, ref indexCorte);
+                    int v4 = AddVertex(new Autodesk.AutoCAD.Geometry.Point3d(tri.Vertex2.Location.X, tri.Vertex2.Location.Y, cotaTerr2), corte.Vertices, vertexMapCorte, ref indexCorte);
+                    int v5 = AddVertex(new Autodesk.AutoCAD.Geometry.Point3d(tri.Vertex3.Location.X, tri.Vertex3.Location.Y, cotaTerr3), corte.Vertices, vertexMapCorte, ref indexCorte);
 
 
                     // When the means are exactly equal, no prism is made, but the six vertices
@@ -591,10 +590,9 @@ namespace Zalravo
                         }
                 }
                 
-                Autodesk.AutoCAD.EditorInput.Editor ed1 = acDoc.Editor;
                 // This count is only printed to the command line and is not used in any file.
-                int totalCoords = corredor.Baselines.Count;
-                ed1.WriteMessage(totalCoords.ToString());
+                int totalBaselines = corredor.Baselines.Count;
+                ed.WriteMessage(totalBaselines.ToString());
 
                 foreach (var region in resultado)
                 {
@@ -613,7 +611,7 @@ namespace Zalravo
                     double sta = 0.0, off = 0.0;
                     // StationOffset throws if the point cannot be projected onto the alignment.
                     // Nothing here catches it.
-                    alignment.StationOffset(centro.X, centro.Y, ref sta, ref off);
+                    alinhamento.StationOffset(centro.X, centro.Y, ref sta, ref off);
 
                     region.EstacaRepresentativa = Math.Round(sta, 3);
                 }
